@@ -1,7 +1,6 @@
 using SeldeLia.DevKit.Core.Extensions;
 using SeldeLia.DevKit.Core.Helpers;
 using SeldeLia.DevKit.Infrastructure.Database;
-using SeldeLia.DevKit.Infrastructure.Interfaces;
 using SeldeLia.DevKit.Tracking.Domain;
 using MongoDB.Bson;
 using MongoDB.Driver;
