@@ -90,14 +90,9 @@ internal class ChangeTrackingBehavior : INotificationHandler<EntityChangedEvent<
                 return;
             }
 
-            // Pruning runs before the insert, so the count can reach MaxRecordsPerEntity + 1 after
-            // this add; with a cap of 50 and 51 stored, one is removed and then one added, leaving
-            // 51.
-            await RemoveOldOrExcessChanges(request.EntitySnapshot.Id);
-
             // Spaces are stripped here and restored for display by ToSpacedWords in the mapping
             // profile.
-            var changeTitle = request.ChangeTitle?.RemoveSpaces() ?? "Unknown Change";
+            var changeTitle = (request.ChangeTitle ?? "Unknown Change").RemoveSpaces();
 
             var entityType = request.EntitySnapshot.GetType().Name;
 
@@ -112,6 +107,9 @@ internal class ChangeTrackingBehavior : INotificationHandler<EntityChangedEvent<
             change.SetChangeItems(changeItems);
 
             await _changeRepository.AddAsync(change);
+
+            // Pruning runs after the insert, so at most MaxRecordsPerEntity changes remain.
+            await RemoveOldOrExcessChanges(request.EntitySnapshot.Id);
         }
         catch (Exception ex)
         {
