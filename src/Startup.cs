@@ -70,9 +70,10 @@ public static class Startup
         using var scope = services.CreateScope();
 
         var recurringJobManager = scope.ServiceProvider.GetRequiredService<IRecurringJobManager>();
-        // Uses GetService, so if the license check skipped registration this is null and the call
-        // below throws.
+        // Uses GetService, so if the license check skipped registration no job is registered.
         var oldChangesRemover = scope.ServiceProvider.GetService<IOldChangesRemover>();
+        if (oldChangesRemover is null)
+            return;
 
         recurringJobManager.AddOrUpdate(
             oldChangesRemover!.GetType().Name,
