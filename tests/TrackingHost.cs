@@ -39,7 +39,6 @@ public sealed class TrackingHost
         services.AddHangfire(configuration => configuration.UseInMemoryStorage());
 
         services.AddTrackingModule();
-        Registrations = services.Count;
 
         // The licence stand-in refuses, so AddTrackingModule registered nothing. The tests begin
         // behind the check with the registrations that it makes after the check.
@@ -66,10 +65,6 @@ public sealed class TrackingHost
 
     public CurrentUserStandIn CurrentUser { get; } = new("user-ana");
     public IServiceProvider Provider { get; }
-    /// <summary>
-    /// How many services were registered once AddTrackingModule had run.
-    /// </summary>
-    public int Registrations { get; }
 
     public T Get<T>() where T : notnull => Provider.CreateScope().ServiceProvider.GetRequiredService<T>();
 
