@@ -22,6 +22,7 @@ client = mongomock.MongoClient()
 lock = threading.Lock()
 cursors = {}
 cursor_ids = itertools.count(1)
+connection_ids = itertools.count(1)
 request_ids = itertools.count(1)
 
 
@@ -30,7 +31,7 @@ def hello():
             "maxBsonObjectSize": 16 * 1024 * 1024, "maxMessageSizeBytes": 48000000,
             "maxWriteBatchSize": 100000, "localTime": datetime.datetime.utcnow(),
             "logicalSessionTimeoutMinutes": 30, "minWireVersion": 0, "maxWireVersion": 13,
-            "readOnly": False, "ok": 1.0}
+            "readOnly": False, "connectionId": next(connection_ids), "ok": 1.0}
 
 
 def batch(collection_name, db, docs, batch_size):
@@ -57,7 +58,7 @@ def run(command, db):
     lowered = name.lower()
     if lowered in ("hello", "ismaster"):
         return hello()
-    if lowered in ("ping", "endsessions", "buildinfo"):
+    if lowered in ("ping", "endsessions"):
         return {"ok": 1.0}
     if name == "killCursors":
         for cursor_id in command["cursors"]:
