@@ -34,15 +34,15 @@ def hello():
             "readOnly": False, "connectionId": next(connection_ids), "ok": 1.0}
 
 
-def batch(collection_name, db, docs, batch_size):
-    """Answers with the first batch and keeps the rest for getMore."""
+def batch(ns, docs, batch_size, key):
+    """Answers with one batch under key and keeps the rest for getMore."""
     docs = list(docs)
     cursor_id = 0
     if batch_size and len(docs) > batch_size:
         cursor_id = next(cursor_ids)
-        cursors[cursor_id] = (f"{db}.{collection_name}", docs[batch_size:], batch_size)
+        cursors[cursor_id] = (ns, docs[batch_size:], batch_size)
         docs = docs[:batch_size]
-    return {"id": bson.Int64(cursor_id), "ns": f"{db}.{collection_name}", "firstBatch": docs}
+    return {"id": bson.Int64(cursor_id), "ns": ns, key: docs}
 
 
 def aggregate(collection, pipeline):
@@ -66,12 +66,7 @@ def run(command, db):
         return {"cursorsKilled": command["cursors"], "ok": 1.0}
     if name == "getMore":
         ns, docs, size = cursors.pop(command["getMore"], (None, [], 0))
-        size = command.get("batchSize") or size
-        cursor_id = 0
-        if len(docs) > size:
-            cursor_id = next(cursor_ids)
-            cursors[cursor_id] = (ns, docs[size:], size)
-        return {"cursor": {"id": bson.Int64(cursor_id), "ns": ns, "nextBatch": docs[:size]}, "ok": 1.0}
+        return {"cursor": batch(ns, docs, command.get("batchSize") or size, "nextBatch"), "ok": 1.0}
 
     collection = client[db][command[name]]
     if name == "insert":
@@ -94,10 +89,11 @@ def run(command, db):
             cursor = cursor.skip(command["skip"])
         if command.get("limit"):
             cursor = cursor.limit(abs(command["limit"]))
-        return {"cursor": batch(command[name], db, cursor, command.get("batchSize")), "ok": 1.0}
+        return {"cursor": batch(f"{db}.{command[name]}", cursor, command.get("batchSize"), "firstBatch"), "ok": 1.0}
     if name == "aggregate":
         docs = aggregate(collection, command["pipeline"])
-        return {"cursor": batch(command[name], db, docs, command.get("cursor", {}).get("batchSize")), "ok": 1.0}
+        return {"cursor": batch(f"{db}.{command[name]}", docs, command.get("cursor", {}).get("batchSize"), "firstBatch"),
+                "ok": 1.0}
     if name == "distinct":
         return {"values": collection.distinct(command["key"], command.get("query") or {}), "ok": 1.0}
     if name == "createIndexes":
