@@ -46,7 +46,7 @@ public class ChangeServiceTests
     public async Task GetActorsListsTheActorsOfOneEntityWithTheirEmails()
     {
         var order = new CustomerOrder("order-1") { Status = "New" };
-        foreach (var actor in new[] { "user-ana", "user-bo", "user-cy", "user-ana" })
+        foreach (var actor in new[] { "user-ana", "user-bo", "user-cy", "user-ana", null, "" })
         {
             order.Status += "!";
             await _host.Save(order, actorId: actor);
@@ -106,15 +106,17 @@ public class ChangeServiceTests
         await _host.Save(order, "Order Paid", "user-bo");
         order.Status = "Shipped";
         await _host.Save(order, "Order Shipped", "user-ana");
+        order.Status = "Delivered";
+        await _host.Save(order, "Order Delivered", null);
         await _host.Save(new CustomerOrder("order-2") { Status = "New" }, "Order Created", "user-cy");
 
         var insights = (await Service.GetChangesInsightsByEntityId("order-1")).Value!;
 
         Assert.Equal("Order Created", insights.FirstChange.ChangeTitle);
-        Assert.Equal("Order Shipped", insights.LastChange.ChangeTitle);
+        Assert.Equal("Order Delivered", insights.LastChange.ChangeTitle);
         Assert.True(insights.FirstChange.CreationTime > DateTimeOffset.UtcNow.AddMinutes(-1));
         Assert.True(insights.FirstChange.CreationTime < insights.LastChange.CreationTime);
-        Assert.Equal(3, insights.ChangesCount);
+        Assert.Equal(4, insights.ChangesCount);
         Assert.Equal(2, insights.ActorsCount);
     }
 

@@ -72,7 +72,7 @@ public sealed class TrackingHost
     /// Publishes a saved aggregate as a host does. Stored times have millisecond precision, so
     /// each save waits a few milliseconds to keep the order of the changes.
     /// </summary>
-    public async Task Save(AggregateRoot aggregate, string? changeTitle = null, string actorId = "user-ana")
+    public async Task Save(AggregateRoot aggregate, string? changeTitle = null, string? actorId = "user-ana")
     {
         CurrentUser.UserId = actorId;
         await Get<IMediator>().Publish(new EntityChangedEvent<AggregateRoot>(aggregate, changeTitle));

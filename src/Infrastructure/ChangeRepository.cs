@@ -76,7 +76,8 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
         {
             var filter = Builders<Change>.Filter.And(
                 Builders<Change>.Filter.Eq(t => t.EntityId, entityId),
-                Builders<Change>.Filter.Ne(t => t.ActorId, "")
+                Builders<Change>.Filter.Ne(t => t.ActorId, ""),
+                Builders<Change>.Filter.Ne(t => t.ActorId, null)
             );
 
             return await _changes.Distinct<string>("ActorId", filter).ToListAsync();
@@ -143,10 +144,11 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
         }
         public async Task<long> ActorsCount(string entityId)
         {
-            //filter by entity id and actor id not empty
+            //filter by entity id and actor id not null or empty
             var filter = Builders<Change>.Filter.And(
                 Builders<Change>.Filter.Eq(t => t.EntityId, entityId),
-                Builders<Change>.Filter.Ne(t => t.ActorId, "")
+                Builders<Change>.Filter.Ne(t => t.ActorId, ""),
+                Builders<Change>.Filter.Ne(t => t.ActorId, null)
             );
 
             //count distinct actor ids
