@@ -15,18 +15,7 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
     /// <summary>
     /// Queries and trims the change history stored in the tracking database's changes collection.
     /// </summary>
-    internal class
-
-    ChangeRepository
-
-
-    :
-
-
-        MongoDbBaseRepository<Change>,
-
-        IChangeRepository
-
+    internal class ChangeRepository : MongoDbBaseRepository<Change>, IChangeRepository
     {
         private readonly IMongoCollection<Change> _changes;
         public ChangeRepository(TrackingDbContext dbContext) : base(dbContext.Changes)
@@ -34,8 +23,6 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
             _changes = dbContext.Changes;
         }
 
-
-   
         public async Task<Change> GetFirstChange(string entityId)
         {
             // Returns null when the record has no changes. This is the earliest change by creation
@@ -43,7 +30,6 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
             return await _changes.Find(t => t.EntityId == entityId)
                 .SortBy(t => t.CreationTime.DateTime)
                 .FirstOrDefaultAsync();
-                
         }
         
         public async Task<Change> GetLastChange(string entityId)
@@ -57,11 +43,10 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
 
         public async Task<IEnumerable<string>> GetEntityTypes()
         {
-     
             // The field names are given as strings, so they must match the stored element names.
             return await _changes.Distinct<string>("EntityType",
-      FilterDefinition<Change>.Empty)
-      .ToListAsync();
+                    FilterDefinition<Change>.Empty)
+                .ToListAsync();
         }
 
         public async Task<IEnumerable<string>> GetChangeTitles(string entityId)
@@ -99,16 +84,12 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
             }
         }
 
-       
-
-
         public Task RemoveOldChanges(int daysRetentionLimit)
         {
             // The cutoff is relative to UTC now. For example, a limit of 30 deletes changes
             // created more than 30 days before this call.
             var filter = Builders<Change>.Filter.Lt(e => e.CreationTime.DateTime,
                     DateTime.UtcNow.AddDays(-daysRetentionLimit));
-            
 
             return _changes.DeleteManyAsync(filter);
         }
@@ -140,7 +121,6 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
         {
             var filter = GetFilter(entityId, entityType, actorId, changeTitle, term, fromDateTime, toDateTime);
             return await _changes.CountDocumentsAsync(filter);
-
         }
         public async Task<long> ActorsCount(string entityId)
         {
@@ -159,14 +139,12 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
                 .Count()
                 .FirstOrDefaultAsync();
 
-
             // When no change matches, the aggregation yields no document and the result is null,
             // so 0 is returned.
             return entityActorCount?.Count ?? 0;
         }
         public async Task<long> EntitiesCount(string entityType)
         {
-            
             //filter by entitytype
             var filter = Builders<Change>.Filter.Eq(t => t.EntityType, entityType);
             //count distinct entity ids
@@ -176,7 +154,6 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
                     new { Count = g.Count() })
                 .Count()
                 .FirstOrDefaultAsync();
-
 
             return entityCount?.Count ?? 0;
         }
@@ -222,8 +199,6 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
             {
                 //term should be either equal to entityid or to actorid or Change Title match
                 filters.Add(builder.Or( builder.Eq(u => u.EntityId, term), builder.Eq(u => u.ActorId, term), builder.Regex(u => u.ChangeTitle, new BsonRegularExpression(Regex.Escape(StringExtensions.RemoveSpaces(term)), "i"))));
-             
-
             }
             // With an entity id, the term is searched inside that record's change items instead. A
             // change matches when any single item contains the term in its property name, original
@@ -232,13 +207,10 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
             {
                 //search elements
                 filters.Add(builder.ElemMatch(u => u.ChangeItems, ci => ci.PropertyName.Contains(term) || ci.OriginalValue.Contains(term) || ci.NewValue.Contains(term)));
-
             }
 
-
-
-                // When no filter applies, the empty filter matches every change.
-                if (filters.Count > 0)
+            // When no filter applies, the empty filter matches every change.
+            if (filters.Count > 0)
             {
                 return builder.And(filters);
             }
