@@ -76,8 +76,8 @@ public static class Startup
             return;
 
         recurringJobManager.AddOrUpdate(
-            oldChangesRemover!.GetType().Name,
-            () => oldChangesRemover!.Remove(),
+            oldChangesRemover.GetType().Name,
+            () => oldChangesRemover.Remove(),
             Cron.Daily());
     }
 }

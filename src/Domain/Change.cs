@@ -49,15 +49,13 @@ public sealed class Change : Entity
         // Falls back to a fixed title when none is given, so ChangeTitle is never null.
         changeTitle ??= "NoChangeTitle";
 
-        var change = new Change(
+        return new Change(
             entityId: entityId,
             entityType: entityType,
             changeTitle: changeTitle,
             actorId: actorId,
             version: version,
             snapshot: snapshot);
-
-        return change;
     }
 
     /// <summary>

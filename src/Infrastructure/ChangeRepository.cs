@@ -185,11 +185,11 @@ namespace SeldeLia.DevKit.Tracking.Infrastructure
             {
                 // Bounds are converted to UTC so they compare against stored creation times on the
                 // same basis. Both bounds are inclusive.
-                filters.Add(builder.Gte(t => t.CreationTime.DateTime, ((DateTime)fromDateTime).ToUniversalTime()));
+                filters.Add(builder.Gte(t => t.CreationTime.DateTime, fromDateTime.Value.ToUniversalTime()));
             }
             if (toDateTime != null)
             {
-                filters.Add(builder.Lte(t => t.CreationTime.DateTime, ((DateTime)toDateTime).ToUniversalTime()));
+                filters.Add(builder.Lte(t => t.CreationTime.DateTime, toDateTime.Value.ToUniversalTime()));
             }
 
             // With no entity id, the term is matched against whole records: an exact entity id, an

@@ -256,10 +256,10 @@ internal class ChangeTrackingBehavior : INotificationHandler<EntityChangedEvent<
                     var changeType = GetChangeType(previous, property.Name);
 
                     var changeItem = ChangeItem.Create(
-                        propertyName!,
+                        propertyName,
                         previousValue?.ToString(),
                         currentValue.ToString(),
-                        changeType!);
+                        changeType);
 
                     changes.Add(changeItem);
                 }
@@ -299,10 +299,10 @@ internal class ChangeTrackingBehavior : INotificationHandler<EntityChangedEvent<
                     {
                         var previousValueStr = property.Value?.ToString();
                         var changeItem = ChangeItem.Create(
-                            propertyName!,
+                            propertyName,
                             previousValueStr!,
                             null!,
-                            ChangeType.Removed!);
+                            ChangeType.Removed);
 
                         changes.Add(changeItem);
                     }
@@ -374,7 +374,7 @@ internal class ChangeTrackingBehavior : INotificationHandler<EntityChangedEvent<
                         $"{propertyName}[{i}]",
                         null!,
                         currentValue!,
-                        ChangeType.Added!);
+                        ChangeType.Added);
 
                     changes.Add(changeItem);
                 }
@@ -394,7 +394,7 @@ internal class ChangeTrackingBehavior : INotificationHandler<EntityChangedEvent<
                         $"{propertyName}[{i}]",
                         previousValueStr!,
                         null!,
-                        ChangeType.Removed!);
+                        ChangeType.Removed);
 
                     changes.Add(changeItem);
                 }
@@ -413,7 +413,7 @@ internal class ChangeTrackingBehavior : INotificationHandler<EntityChangedEvent<
                         $"{propertyName}[{i}]",
                         previousItem?.ToString(),
                         currentItem?.ToString(),
-                        ChangeType.Edited!);
+                        ChangeType.Edited);
 
                     changes.Add(changeItem);
                 }

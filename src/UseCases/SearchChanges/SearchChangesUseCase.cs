@@ -47,9 +47,7 @@ internal class SearchChangesUseCase : BaseQueryHandler, IRequestHandler<SearchCh
         // One email lookup per entry on the page; a page of 50 makes 50 calls.
         foreach (var dto in tracksDto)
         {
-            var res = dto;
-            var actorEmail = await _userAccessorService.GetEmailByUserIdIfExists(dto.ActorId);
-            res.ActorEmail = actorEmail;
+            dto.ActorEmail = await _userAccessorService.GetEmailByUserIdIfExists(dto.ActorId);
         }
 
         return new SearchOutputDto<GetChangeDto> { TotalRecords = totalRecords, Items = tracksDto };
